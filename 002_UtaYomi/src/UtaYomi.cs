@@ -257,7 +257,7 @@ namespace UtaYomi
             try
             {
                 // If loading fails, the icon is left empty.
-                this.PictureBoxVoiceIcon.ImageLocation = UtaYomiCommon.VoiceIconPath(this.TextBoxOtoIni.Text);
+                this.PictureBoxVoiceIcon.ImageLocation = DoubleFlatSettings.FormDoubleFlatSettings.VoiceIconPath(this.TextBoxOtoIni.Text);
             }
             catch
             {

@@ -331,7 +331,7 @@ namespace UtaYomiHelper
             object lResult = null;
             try
             {
-                lResult = Registry.GetValue(lTokenID, string.Empty, string.Empty);
+                lResult = Registry.GetValue(lTokenID, string.Empty, null);
             }
             catch (Exception oException)
             {
