@@ -25,6 +25,8 @@ namespace UtaYomi.Tests
         {
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root, "config"));
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Root, "registry"));
+            // Mono のファイルダイアログが最初に開くデスクトップのフォルダ。
+            Environment.SetEnvironmentVariable("XDG_DESKTOP_DIR", Root);
             SettingsFolder = Elvelio.UtaYomiShared.UtaYomiCommon.SettingsPath();
         }
 
@@ -51,12 +53,15 @@ namespace UtaYomi.Tests
         public static void Run(Action<Answerer> oAction)
         {
             Exception lError = null;
+            string lMessages = null;
             Thread lThread = new Thread(() =>
             {
                 using (Answerer lAnswerer = new Answerer())
                 {
                     try { oAction(lAnswerer); }
                     catch (Exception lEx) { lError = lEx; }
+                    lError = lAnswerer.Error ?? lError;
+                    lMessages = string.Join(" / ", lAnswerer.Messages);
                 }
             });
             lThread.SetApartmentState(ApartmentState.STA);
@@ -64,7 +69,7 @@ namespace UtaYomi.Tests
             Assert.True(lThread.Join(120000), "UI の操作が終わらない");
             if (lError != null)
             {
-                throw new Exception("UI の操作が失敗しました", lError);
+                throw new Exception("UI の操作が失敗しました。メッセージ：" + lMessages, lError);
             }
         }
 
@@ -114,6 +119,53 @@ namespace UtaYomi.Tests
             Get<Button>(oForm, oButtonName).PerformClick();
         }
 
+        [DllImport("libc")] private static extern int dup(int oFd);
+        [DllImport("libc")] private static extern int dup2(int oFd, int oFd2);
+        [DllImport("libc")] private static extern int open(string oPath, int oFlags, int oMode);
+        [DllImport("libc")] private static extern int close(int oFd);
+
+        /// <summary>
+        /// 標準出力（このプロセスと、その間に起動した子プロセスのもの）を集めて返す。
+        /// 子プロセスの出力は oExpected が現れるまで（最大 10 秒）待つ。
+        /// </summary>
+        public static string CaptureOutput(Action oAction, string oExpected)
+        {
+            string lPath = Path.Combine(TempFolder("out"), "stdout.txt");
+            Console.Out.Flush();
+            int lSaved = dup(1), lFd = open(lPath, 0x41 /* O_WRONLY | O_CREAT */ | 0x400 /* O_APPEND */, 0x180);
+            dup2(lFd, 1);
+            close(lFd);
+            try
+            {
+                oAction();
+                for (int i = 0; i < 100 && !File.ReadAllText(lPath).Contains(oExpected); i++)
+                {
+                    Application.DoEvents();
+                    Thread.Sleep(100);
+                }
+            }
+            finally
+            {
+                Console.Out.Flush();
+                dup2(lSaved, 1);
+                close(lSaved);
+            }
+            return File.ReadAllText(lPath);
+        }
+
+        /// <summary>
+        /// oCondition が真になるまで（最大 30 秒）メッセージを処理しながら待つ。
+        /// </summary>
+        public static void WaitFor(Func<bool> oCondition, string oWhat)
+        {
+            for (int i = 0; i < 300 && !oCondition(); i++)
+            {
+                Application.DoEvents();
+                Thread.Sleep(100);
+            }
+            Assert.True(oCondition(), oWhat);
+        }
+
         [DllImport("__Internal")]
         private static extern void mono_runtime_set_main_args(int argc, string[] argv);
 
@@ -136,6 +188,8 @@ namespace UtaYomi.Tests
         private readonly System.Windows.Forms.Timer mTimer = new System.Windows.Forms.Timer() { Interval = 100 };
         public readonly List<string> Messages = new List<string>();
         public DialogResult YesNo = DialogResult.Yes;
+        public Exception Error;
+        private bool mAnswering;
         public readonly Dictionary<FileDialog, string> FileNames = new Dictionary<FileDialog, string>();
         /// <summary>
         /// 型の名前ごとに、そのフォームが表示されたら一度だけ呼ぶ操作。
@@ -156,7 +210,12 @@ namespace UtaYomi.Tests
                 if (lForm.Visible && this.Forms.TryGetValue(lForm.GetType().Name, out lHandler))
                 {
                     this.Forms.Remove(lForm.GetType().Name);
-                    lHandler(lForm);
+                    // タイマーの外で動かし、そこで開いたダイアログにも答えられるようにする。
+                    lForm.BeginInvoke((Action)(() =>
+                    {
+                        try { lHandler(lForm); }
+                        catch (Exception lEx) { this.Error = this.Error ?? lEx; lForm.Close(); }
+                    }));
                 }
                 if (lForm.GetType().Name == "MessageBoxForm" && lForm.Visible && lForm.DialogResult == DialogResult.None)
                 {
@@ -164,13 +223,19 @@ namespace UtaYomi.Tests
                     lForm.DialogResult = (Ui.Get<MessageBoxButtons>(lForm, "msgbox_buttons") == MessageBoxButtons.YesNo) ? this.YesNo : DialogResult.OK;
                 }
             }
-            foreach (KeyValuePair<FileDialog, string> lPair in this.FileNames)
+            foreach (KeyValuePair<FileDialog, string> lPair in this.FileNames.ToList())
             {
                 Form lForm = Ui.Get<Form>(lPair.Key, "form");
-                if (lForm != null && lForm.Visible)
+                // Mono のファイルダイアログは、最初のフォルダが無いとメッセージを出して残るので、閉じるまで繰り返す。
+                if (lForm != null && lForm.Visible && !this.mAnswering)
                 {
-                    Ui.Get<ComboBox>(lPair.Key, "fileNameComboBox").Text = lPair.Value;
-                    Ui.Get<Button>(lPair.Key, "openSaveButton").PerformClick();
+                    this.mAnswering = true;
+                    lForm.BeginInvoke((Action)(() =>
+                    {
+                        Ui.Get<ComboBox>(lPair.Key, "fileNameComboBox").Text = lPair.Value;
+                        Ui.Get<Button>(lPair.Key, "openSaveButton").PerformClick();
+                        this.mAnswering = false;
+                    }));
                 }
             }
         }

@@ -44,11 +44,8 @@ namespace Elvelio
             {
                 SettingsPropertyValue lValue = new SettingsPropertyValue(lProperty);
                 XmlNode lNode = lDocument.SelectSingleNode("/" + ELEMENT_NAME_ROOT + "/" + ELEMENT_NAME_SETTING + "[@" + ATTRIBUTE_NAME_NAME + "='" + lProperty.Name + "']");
-                // 保存されていない設定は既定値のまま。
-                if (lNode != null)
-                {
-                    lValue.SerializedValue = lNode.InnerText;
-                }
+                // 保存されていない設定は既定値。
+                lValue.SerializedValue = (lNode != null) ? lNode.InnerText : lProperty.DefaultValue;
                 lValue.IsDirty = false;
                 lValues.Add(lValue);
             }
@@ -66,7 +63,12 @@ namespace Elvelio
             {
                 XmlElement lElement = lDocument.CreateElement(ELEMENT_NAME_SETTING);
                 lElement.SetAttribute(ATTRIBUTE_NAME_NAME, lValue.Name);
-                lElement.InnerText = Convert.ToString(lValue.SerializedValue);
+                string lText = Convert.ToString(lValue.SerializedValue);
+                // 空の要素に InnerText を入れると、保存時に改行と字下げが値になってしまう。
+                if (!String.IsNullOrEmpty(lText))
+                {
+                    lElement.InnerText = lText;
+                }
                 lRoot.AppendChild(lElement);
             }
 

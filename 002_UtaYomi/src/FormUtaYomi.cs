@@ -393,6 +393,8 @@ namespace UtaYomi
 				// VoiceID through GetVoiceListIndex, not by position.
 				ListBoxVoices.DataSource = voiceList;
 				ListBoxVoices.DisplayMember = "Key";
+				// Windows はここで先頭を選ぶが、Mono は選ばないので、同じく先頭を選ぶ。
+				ListBoxVoices.SelectedIndex = ( voiceList.Count > 0 ) ? 0 : -1;
 			}
 			catch( Exception e )
 			{

@@ -33,11 +33,11 @@ namespace SpeechLib
     {
         protected string mKeyPath;
 
-        protected RegistryKey OpenKey()
+        protected RegistryKey OpenKey(bool oCreate = true)
         {
             int lPos = this.mKeyPath.IndexOf('\\');
             RegistryKey lHive = this.mKeyPath.StartsWith("HKEY_LOCAL_MACHINE\\") ? Registry.LocalMachine : Registry.CurrentUser;
-            return lHive.CreateSubKey(this.mKeyPath.Substring(lPos + 1));
+            return oCreate ? lHive.CreateSubKey(this.mKeyPath.Substring(lPos + 1)) : lHive.OpenSubKey(this.mKeyPath.Substring(lPos + 1));
         }
 
         public void SetStringValue(string pszValueName, string pszValue)
@@ -77,7 +77,11 @@ namespace SpeechLib
         /// </summary>
         public string GetDescription(int Locale = 0)
         {
-            return Convert.ToString(Registry.GetValue(this.mKeyPath, string.Empty, null));
+            // Mono の Registry.GetValue は開いたキーを閉じず、別のプロセスの変更が見えなくなるので使わない。
+            using (RegistryKey lKey = this.OpenKey(false))
+            {
+                return (lKey == null) ? null : Convert.ToString(lKey.GetValue(string.Empty));
+            }
         }
     }
 
@@ -90,14 +94,13 @@ namespace SpeechLib
 
         public void SetId(string Id, string CategoryID = "", bool CreateIfNotExist = false)
         {
-            if (!CreateIfNotExist && Registry.GetValue(Id, string.Empty, null) == null)
-            {
-                throw new ArgumentException("トークンがありません：" + Id);
-            }
             this.mKeyPath = Id;
-            if (CreateIfNotExist)
+            using (RegistryKey lKey = this.OpenKey(CreateIfNotExist))
             {
-                this.OpenKey().Close();
+                if (lKey == null)
+                {
+                    throw new ArgumentException("トークンがありません：" + Id);
+                }
             }
         }
     }

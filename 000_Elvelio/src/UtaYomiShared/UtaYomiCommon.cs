@@ -155,7 +155,8 @@ namespace Elvelio.UtaYomiShared
                 }
                 foreach (string lTokenName in lTokens.GetSubKeyNames())
                 {
-                    if (!lTokenName.StartsWith(TOKEN_NAME_PREFIX) || lTokenName == TOKEN_NAME_SAMPLE)
+                    // レジストリのキー名は大文字と小文字を区別しない。
+                    if (!lTokenName.StartsWith(TOKEN_NAME_PREFIX, StringComparison.OrdinalIgnoreCase) || String.Equals(lTokenName, TOKEN_NAME_SAMPLE, StringComparison.OrdinalIgnoreCase))
                     {
                         continue;
                     }
