@@ -31,16 +31,13 @@ static const char *PLUGIN_RUNTIME_INFOS =
     "RT:PluginName=DoubleFlat\r\nRT:PluginVer=Ver 1.00\r\nRT:PluginCopyright=ELVELIO\r\n";
 
 /* oFrom の文字コードの oLength バイトを oTo に変換する（終端 0 を 4 バイト付ける）。 */
-static char *Convert(const char *oTo, const char *oFrom, const char *oText, size_t oLength, size_t *oOutLength)
+static char *Convert(const char *oTo, const char *oFrom, const char *oText, size_t oLength)
 {
     iconv_t lConv = iconv_open(oTo, oFrom);
-    size_t lSize = oLength * 4 + 4, lLeft = lSize;
-    char *lResult = calloc(1, lSize), *lIn = (char *)oText, *lOut = lResult;
+    size_t lLeft = oLength * 4 + 4;
+    char *lResult = calloc(1, lLeft), *lIn = (char *)oText, *lOut = lResult;
     iconv(lConv, &lIn, &oLength, &lOut, &lLeft);
     iconv_close(lConv);
-    if (oOutLength != NULL) {
-        *oOutLength = lSize - lLeft;
-    }
     return lResult;
 }
 
@@ -55,7 +52,7 @@ static size_t Utf16Length(const uint16_t *oText)
 
 static char *ToUtf8(const uint16_t *oText)
 {
-    return Convert("UTF-8", "UTF-16LE", (const char *)oText, Utf16Length(oText) * 2, NULL);
+    return Convert("UTF-8", "UTF-16LE", (const char *)oText, Utf16Length(oText) * 2);
 }
 
 static int IsPlugin(const uint16_t *oPlugin, const char *oName)
@@ -69,7 +66,7 @@ static int IsPlugin(const uint16_t *oPlugin, const char *oName)
 int GsGetPlugins(uint16_t **oPlugins)
 {
     const char *lList = "デフォルト|Default.dll|DoubleFlat|DoubleFlat.dll";
-    *oPlugins = (uint16_t *)Convert("UTF-16LE", "UTF-8", lList, strlen(lList), NULL);
+    *oPlugins = (uint16_t *)Convert("UTF-16LE", "UTF-8", lList, strlen(lList));
     return STATUS_OK;
 }
 
@@ -170,7 +167,7 @@ int GsShowSettingsWindow(const uint16_t *oPlugin, VoiceStruct *oVoice)
         /* UTF-8 の BOM は読み飛ばす。 */
         size_t lSkip = (lLength >= 3 && memcmp(lUtf8, "\xEF\xBB\xBF", 3) == 0) ? 3 : 0;
         free(oVoice->Infos);
-        oVoice->Infos = (uint16_t *)Convert("UTF-16LE", "UTF-8", lUtf8 + lSkip, lLength - lSkip, NULL);
+        oVoice->Infos = (uint16_t *)Convert("UTF-16LE", "UTF-8", lUtf8 + lSkip, lLength - lSkip);
         free(lUtf8);
         lResult = STATUS_OK;
     }

@@ -15,6 +15,7 @@
 #include <X11/Xatom.h>
 #include <X11/extensions/XRes.h>
 #include <fcntl.h>
+#include <iconv.h>
 #include <signal.h>
 #include <stdint.h>
 #include <stdio.h>
@@ -117,29 +118,11 @@ static char *Utf16ToUtf8(const uint16_t *oText)
     while (oText[lLength] != 0) {
         lLength++;
     }
-    char *lResult = malloc(lLength * 3 + 1), *lOut = lResult;
-    for (size_t i = 0; i < lLength; i++) {
-        uint32_t lChar = oText[i];
-        if (lChar >= 0xD800 && lChar < 0xDC00 && i + 1 < lLength) {
-            lChar = 0x10000 + ((lChar - 0xD800) << 10) + (oText[++i] - 0xDC00);
-        }
-        if (lChar < 0x80) {
-            *lOut++ = (char)lChar;
-        } else if (lChar < 0x800) {
-            *lOut++ = (char)(0xC0 | (lChar >> 6));
-            *lOut++ = (char)(0x80 | (lChar & 0x3F));
-        } else if (lChar < 0x10000) {
-            *lOut++ = (char)(0xE0 | (lChar >> 12));
-            *lOut++ = (char)(0x80 | ((lChar >> 6) & 0x3F));
-            *lOut++ = (char)(0x80 | (lChar & 0x3F));
-        } else {
-            *lOut++ = (char)(0xF0 | (lChar >> 18));
-            *lOut++ = (char)(0x80 | ((lChar >> 12) & 0x3F));
-            *lOut++ = (char)(0x80 | ((lChar >> 6) & 0x3F));
-            *lOut++ = (char)(0x80 | (lChar & 0x3F));
-        }
-    }
-    *lOut = 0;
+    size_t lInBytes = lLength * 2, lLeft = lLength * 3 + 1;
+    char *lResult = calloc(1, lLeft), *lIn = (char *)oText, *lOut = lResult;
+    iconv_t lConv = iconv_open("UTF-8", "UTF-16LE");
+    iconv(lConv, &lIn, &lInBytes, &lOut, &lLeft);
+    iconv_close(lConv);
     return lResult;
 }
 

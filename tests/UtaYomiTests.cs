@@ -35,7 +35,7 @@ namespace UtaYomi.Tests
         /// <summary>
         /// ヘルパーと同じ形でレジストリに音源を置く。
         /// </summary>
-        public static void PutVoice(int oID, string oName, int oVersion, params string[] oAttributes)
+        internal static void PutVoice(int oID, string oName, int oVersion, params string[] oAttributes)
         {
             using (RegistryKey lToken = Registry.LocalMachine.CreateSubKey(TOKENS + @"\UtaYomiVoice_" + oID))
             using (RegistryKey lAttributes = lToken.CreateSubKey("Attributes"))
@@ -49,7 +49,7 @@ namespace UtaYomi.Tests
             }
         }
 
-        public static string Attribute(int oID, string oName)
+        internal static string Attribute(int oID, string oName)
         {
             return Value(@"\UtaYomiVoice_" + oID + @"\Attributes", oName);
         }
@@ -57,7 +57,7 @@ namespace UtaYomi.Tests
         /// <summary>
         /// Tokens の下のキーの値。Mono の Registry.GetValue は開いたキーを閉じず、後の変更が見えなくなるので使わない。
         /// </summary>
-        public static string Value(string oKey, string oName)
+        internal static string Value(string oKey, string oName)
         {
             using (RegistryKey lKey = Registry.LocalMachine.OpenSubKey(TOKENS + oKey))
             {
@@ -68,7 +68,7 @@ namespace UtaYomi.Tests
         /// <summary>
         /// 連続音の UTAU 音源フォルダ（oto.ini、character.txt、アイコン）を作る。
         /// </summary>
-        public static string VoiceFolder(string oCharacterTxt)
+        internal static string VoiceFolder(string oCharacterTxt)
         {
             string lFolder = Ui.TempFolder("voice");
             Encoding lSjis = Encoding.GetEncoding("Shift_JIS");
@@ -201,7 +201,7 @@ namespace UtaYomi.Tests
                     lAnswerer.YesNo = DialogResult.Yes;
                     Ui.Click(lForm, "ButtonDelete");
                     Assert.Null(Value(@"\UtaYomiVoice_7", ""));
-                    Assert.Equal(0, VoiceList(lForm).Items.Count);
+                    Assert.Empty(VoiceList(lForm).Items);
                 });
                 Assert.Contains("唄詠音源情報を修正しました：あ", lAnswerer.Messages);
                 Assert.Contains("唄詠音源をシステムから抹消しました：あ", lAnswerer.Messages);
