@@ -87,11 +87,6 @@ namespace SpeechLib
 
     public class SpObjectToken : SpDataKey, ISpObjectToken
     {
-        public string Id
-        {
-            get { return this.mKeyPath; }
-        }
-
         public void SetId(string Id, string CategoryID = "", bool CreateIfNotExist = false)
         {
             this.mKeyPath = Id;
