@@ -122,6 +122,7 @@ namespace UtaYomi.Tests
             });
             string lConfig = File.ReadAllText(Ui.SettingsFolder + "UtaYomi.config");
             Assert.Contains("<Setting Name=\"PrevLaunchVer\">Ver 7.62</Setting>", lConfig);
+            Assert.DoesNotContain("<Setting Name=\"DesktopBounds\">0, 0, 0, 0</Setting>", lConfig);
             // 毎日の最新情報の確認でアップデーターを起動した。
             Assert.Contains("<Setting Name=\"RssCheckDate\">" + DateTime.Now.Date.ToString("yyyy-MM-dd"), lConfig);
             string lLog = File.ReadAllText(Ui.SettingsFolder + "Utayomi.log");
