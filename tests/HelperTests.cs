@@ -33,7 +33,7 @@ namespace UtaYomi.Tests
 
             WindowsApi.COPYDATASTRUCT_String lClose = new WindowsApi.COPYDATASTRUCT_String() { dwData = (IntPtr)(int)HelperCommand.Close };
             WindowsApi.SendMessage(lHelper, WindowsApi.WM_COPYDATA, IntPtr.Zero, ref lClose);
-            Ui.WaitFor(() => WindowsApi.FindWindow(null, "UtaYomiGUIHelper") == IntPtr.Zero, "ヘルパーが閉じない");
+            Ui.WaitForHelperClosed();
         }
 
         [Fact]

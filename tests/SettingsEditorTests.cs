@@ -24,7 +24,7 @@ namespace UtaYomi.Tests
 
         public void Dispose()
         {
-            Ui.WaitFor(() => WindowsApi.FindWindow(null, "UtaYomiGUIHelper") == IntPtr.Zero, "ヘルパーが閉じない");
+            Ui.WaitForHelperClosed();
         }
 
         /// <summary>

@@ -40,6 +40,14 @@ namespace UtaYomi.Tests
             Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Microsoft\Speech\Voices\Tokens", false);
         }
 
+        /// <summary>
+        /// 本体を閉じるか Close を送ったヘルパーが、閉じ終わるまで待つ。
+        /// </summary>
+        public static void WaitForHelperClosed()
+        {
+            WaitFor(() => Elvelio.WindowsApi.FindWindow(null, "UtaYomiGUIHelper") == IntPtr.Zero, "ヘルパーが閉じない");
+        }
+
         public static string TempFolder(string oName)
         {
             string lPath = Path.Combine(Root, oName + "_" + Guid.NewGuid().ToString("N"));

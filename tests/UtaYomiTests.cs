@@ -29,7 +29,7 @@ namespace UtaYomi.Tests
         public void Dispose()
         {
             // 本体を閉じればヘルパーも閉じる。閉じ終わるまで待つ。
-            Ui.WaitFor(() => WindowsApi.FindWindow(null, "UtaYomiGUIHelper") == IntPtr.Zero, "ヘルパーが閉じない");
+            Ui.WaitForHelperClosed();
         }
 
         /// <summary>

@@ -20,8 +20,6 @@ namespace DoubleFlatSettings
             KEY_WIDTH       = 40,
             KEY_HEIGHT      = 28;
 
-        private readonly string[] TONE_NAMES = new string[] { "C", "C#", "D", "D#", "E", "F", "F#", "G", "G#", "A", "A#", "B" };
-
         private RadioButton RadioButtonLow;
         private RadioButton RadioButtonHigh;
         private Label LabelTones;
@@ -55,13 +53,14 @@ namespace DoubleFlatSettings
 
                 for (int lName = 0; lName < NUM_TONE_NAMES; lName++)
                 {
+                    string lToneName = UtauUtils.ToneNumberToToneName(lName, lOctave);
                     Button lKey = new Button();
-                    lKey.Name = "ButtonKey" + TONE_NAMES[lName] + (lOctave + 1);
-                    lKey.Text = TONE_NAMES[lName];
+                    lKey.Name = "ButtonKey" + lToneName;
+                    lKey.Text = lToneName;
                     lKey.Tag = TONE_NUMBER_MIN + lOctave * NUM_TONE_NAMES + lName;
                     lKey.Location = new Point(lKeysLeft + lName * KEY_WIDTH, lTop);
                     lKey.Size = new Size(KEY_WIDTH, KEY_HEIGHT);
-                    if (TONE_NAMES[lName].EndsWith("#"))
+                    if (lToneName.Contains("#"))
                     {
                         lKey.BackColor = Color.Black;
                         lKey.ForeColor = Color.White;
