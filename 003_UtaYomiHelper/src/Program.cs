@@ -13,7 +13,10 @@ namespace UtaYomiHelper
         {
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
-            Application.Run(new FormUtaYomiHelper());
+            FormUtaYomiHelper lForm = new FormUtaYomiHelper();
+            // Windows では Opacity 0 の窓は透明だが、Mono（X11）では本体の窓を覆う四角として残るため、表示された後に隠す。
+            lForm.Shown += delegate { if (!lForm.IsDisposed) lForm.Hide(); };
+            Application.Run(lForm);
         }
     }
 }
