@@ -15,7 +15,7 @@ namespace UtaYomiHelper
             Application.SetCompatibleTextRenderingDefault(false);
             FormUtaYomiHelper lForm = new FormUtaYomiHelper();
             // Windows では Opacity 0 の窓は透明だが、Mono（X11）では本体の窓を覆う四角として残るため、表示された後に隠す。
-            lForm.Shown += delegate { if (!lForm.IsDisposed) lForm.Hide(); };
+            lForm.Shown += delegate { lForm.Hide(); };
             Application.Run(lForm);
         }
     }
