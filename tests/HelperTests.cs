@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Elvelio;
 using Elvelio.UtaYomiShared;
@@ -21,7 +22,7 @@ namespace UtaYomi.Tests
         }
 
         [Fact]
-        public void HelperRefusesVoiceIDZeroAndClosesOnCommand()
+        public void HelperRefusesVoiceIDZeroAndEngineOutsideItsFolderAndClosesOnCommand()
         {
             IntPtr lHelper = UtaYomiCommon.LaunchHelperIfNeeded();
             VoiceInfo lVoice = new VoiceInfo();
@@ -30,6 +31,17 @@ namespace UtaYomi.Tests
             Exception lError = Assert.Throws<Exception>(() => UtaYomiCommon.RegistVoice(lHelper, lVoice));
             Assert.Equal("音源を登録できませんでした。", lError.Message);
             Assert.Contains("[Helper] Error：音源の登録：音源 ID が不正です。", File.ReadAllText(Ui.SettingsFolder + "Utayomi.log"));
+
+            // エンジンは、プログラムのフォルダの中のものだけを登録する。
+            foreach (string lEnginePath in new string[] { Path.Combine(Ui.TempFolder("engine"), "UtaYomiEngine.dll"), Path.Combine(PROGRAM_FOLDER, "UtaYomiEngine.dll") })
+            {
+                WindowsApi.COPYDATASTRUCT_String lEngine = new WindowsApi.COPYDATASTRUCT_String() { dwData = (IntPtr)(int)HelperCommand.RegistEngine, cbData = (lEnginePath.Length + 1) * 2, lpData = lEnginePath };
+                Assert.Equal((IntPtr)(int)StatusT.Error, WindowsApi.SendMessage(lHelper, WindowsApi.WM_COPYDATA, IntPtr.Zero, ref lEngine));
+            }
+            string[] lRefusals = File.ReadAllLines(Ui.SettingsFolder + "Utayomi.log").Where(l => l.Contains("[Helper] Error：エンジンの登録：")).ToArray();
+            Assert.Equal(2, lRefusals.Length);
+            Assert.EndsWith("エンジンの登録：エンジンのパスが不正です。", lRefusals[0]);
+            Assert.DoesNotContain("エンジンのパスが不正です。", lRefusals[1]);
 
             WindowsApi.COPYDATASTRUCT_String lClose = new WindowsApi.COPYDATASTRUCT_String() { dwData = (IntPtr)(int)HelperCommand.Close };
             WindowsApi.SendMessage(lHelper, WindowsApi.WM_COPYDATA, IntPtr.Zero, ref lClose);

@@ -383,8 +383,10 @@ namespace UtaYomi
                 foreach (VoiceInfo oVoiceInfo in oExistVoiceInfos) {
                     UtaYomiCommon.LogVoiceInfo(LogWriter, null, oVoiceInfo);
                 }
-                // CreateFromDirectory throws IOException if the target file already exists. With
-                // true, entries are stored under the folder's own name.
+                // CreateFromDirectory throws IOException if the target file already exists, so the
+                // file whose overwrite the dialog confirmed is deleted first. With true, entries are
+                // stored under the folder's own name.
+                File.Delete(SaveFileDialogLog.FileName);
                 ZipFile.CreateFromDirectory(UtaYomiCommon.SettingsPath(), SaveFileDialogLog.FileName,
                     CompressionLevel.Optimal, true);
                 LogWriter.ShowLogMessage(TraceEventType.Information,

@@ -285,6 +285,8 @@ namespace UtaYomi
             {
                 list.Add(new KeyValuePair<string, string>(strArray[index * 2], strArray[index * 2 + 1]));
             }
+            // データソースを持つ ComboBox は並べ替えられないので、表示名の順にリストを並べ替えます。
+            list.Sort((a, b) => string.Compare(a.Key, b.Key));
 
             this.LogWriter.ShowLogMessage(TraceEventType.Verbose, "SetupComboBoxPlugin() c");
             this.ComboBoxPlugin.DataSource = list;
@@ -762,7 +764,7 @@ namespace UtaYomi
             this.ComboBoxPlugin.Location = new System.Drawing.Point(144, 180);
             this.ComboBoxPlugin.Name = "ComboBoxPlugin";
             this.ComboBoxPlugin.Size = new System.Drawing.Size(368, 20);
-            this.ComboBoxPlugin.Sorted = true;
+            this.ComboBoxPlugin.Sorted = false;
             this.ComboBoxPlugin.TabIndex = 12;
             this.ComboBoxPlugin.SelectedIndexChanged += new System.EventHandler(this.ComboBoxPlugin_SelectedIndexChanged);
             // 

@@ -97,7 +97,9 @@ namespace UtaYomiHelper
         {
             try
             {
-                if (oCopyData.lpData != null && oCopyData.lpData.IndexOf('"') >= 0)
+                // エンジンは、このプログラムのフォルダの中にあるものだけを登録します。
+                if (oCopyData.lpData == null || oCopyData.lpData.IndexOf('"') >= 0
+                    || !Path.GetFullPath(oCopyData.lpData).StartsWith(Path.GetDirectoryName(Application.ExecutablePath) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
                 {
                     throw new Exception("エンジンのパスが不正です。");
                 }
@@ -110,12 +112,14 @@ namespace UtaYomiHelper
 
                 TraceEvent(TraceEventType.Verbose, "HelperCommandRegistEngine(): Arg: " + lStartInfo.Arguments);
 
-                Process lProcess = Process.Start(lStartInfo);
-                lProcess.WaitForExit();
-
-                if (lProcess.ExitCode != 0)
+                using (Process lProcess = Process.Start(lStartInfo))
                 {
-                    throw new Exception(FILE_NAME_REG_SERVER + " が異常終了しました：" + lProcess.ExitCode);
+                    lProcess.WaitForExit();
+
+                    if (lProcess.ExitCode != 0)
+                    {
+                        throw new Exception(FILE_NAME_REG_SERVER + " が異常終了しました：" + lProcess.ExitCode);
+                    }
                 }
 
             }
@@ -311,48 +315,55 @@ namespace UtaYomiHelper
                 lWriter.WriteLine("[-" + lTokenID + "]");
             }
 
-            // Reg.exe を使ってレジストリファイルをインポートします。
-            Process lProcess = Process.Start(new ProcessStartInfo()
-            {
-                FileName = FILE_NAME_REG,
-                Arguments = @"import """ + lRegPath + @"""",
-                CreateNoWindow = true,
-                UseShellExecute = false
-            });
-            lProcess.WaitForExit();
-
-            if (lProcess.ExitCode != 0)
-            {
-                throw new Exception(FILE_NAME_REG + " が異常終了しました：" + lProcess.ExitCode);
-            }
-
-            // 削除されたかどうかを確認します。
-
-            object lResult = null;
             try
             {
-                lResult = Registry.GetValue(lTokenID, string.Empty, null);
-            }
-            catch (Exception oException)
-            {
-                TraceEvent(TraceEventType.Warning, "レジストリ削除：削除の確認ができませんでした："
-                    + oException.Message);
-            }
+                // Reg.exe を使ってレジストリファイルをインポートします。
+                using (Process lProcess = Process.Start(new ProcessStartInfo()
+                {
+                    FileName = FILE_NAME_REG,
+                    Arguments = @"import """ + lRegPath + @"""",
+                    CreateNoWindow = true,
+                    UseShellExecute = false
+                }))
+                {
+                    lProcess.WaitForExit();
 
-            if (lResult != null)
-            {
-                throw new Exception("レジストリを削除できませんでした。");
-            }
+                    if (lProcess.ExitCode != 0)
+                    {
+                        throw new Exception(FILE_NAME_REG + " が異常終了しました：" + lProcess.ExitCode);
+                    }
+                }
 
-            // インポートしたレジストリ削除用ファイルを削除します。
-            try
-            {
-                File.Delete(lRegPath);
+                // 削除されたかどうかを確認します。
+
+                object lResult = null;
+                try
+                {
+                    lResult = Registry.GetValue(lTokenID, string.Empty, null);
+                }
+                catch (Exception oException)
+                {
+                    TraceEvent(TraceEventType.Warning, "レジストリ削除：削除の確認ができませんでした："
+                        + oException.Message);
+                }
+
+                if (lResult != null)
+                {
+                    throw new Exception("レジストリを削除できませんでした。");
+                }
             }
-            catch (Exception oException)
+            finally
             {
-                TraceEvent(TraceEventType.Warning, "レジストリ削除：一時ファイルを削除できませんでした："
-                    + oException.Message);
+                // インポートしたレジストリ削除用ファイルを削除します。
+                try
+                {
+                    File.Delete(lRegPath);
+                }
+                catch (Exception oException)
+                {
+                    TraceEvent(TraceEventType.Warning, "レジストリ削除：一時ファイルを削除できませんでした："
+                        + oException.Message);
+                }
             }
         }
 
