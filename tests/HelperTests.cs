@@ -38,10 +38,10 @@ namespace UtaYomi.Tests
                 WindowsApi.COPYDATASTRUCT_String lEngine = new WindowsApi.COPYDATASTRUCT_String() { dwData = (IntPtr)(int)HelperCommand.RegistEngine, cbData = (lEnginePath.Length + 1) * 2, lpData = lEnginePath };
                 Assert.Equal((IntPtr)(int)StatusT.Error, WindowsApi.SendMessage(lHelper, WindowsApi.WM_COPYDATA, IntPtr.Zero, ref lEngine));
             }
-            string[] lRefusals = File.ReadAllLines(Ui.SettingsFolder + "Utayomi.log").Where(l => l.Contains("[Helper] Error：エンジンの登録：")).ToArray();
-            Assert.Equal(2, lRefusals.Length);
-            Assert.EndsWith("エンジンの登録：エンジンのパスが不正です。", lRefusals[0]);
-            Assert.DoesNotContain("エンジンのパスが不正です。", lRefusals[1]);
+            string[] lEngineErrors = File.ReadAllLines(Ui.SettingsFolder + "Utayomi.log").Where(l => l.Contains("[Helper] Error：エンジンの登録：")).ToArray();
+            Assert.Equal(2, lEngineErrors.Length);
+            Assert.EndsWith("エンジンの登録：エンジンのパスが不正です。", lEngineErrors[0]);
+            Assert.DoesNotContain("エンジンのパスが不正です。", lEngineErrors[1]);
 
             WindowsApi.COPYDATASTRUCT_String lClose = new WindowsApi.COPYDATASTRUCT_String() { dwData = (IntPtr)(int)HelperCommand.Close };
             WindowsApi.SendMessage(lHelper, WindowsApi.WM_COPYDATA, IntPtr.Zero, ref lClose);
