@@ -153,7 +153,7 @@ namespace DoubleFlatSettings
             {
                 // Fills the other tool only when its box is empty and the file exists next to the
                 // chosen one; a typed path is never overwritten.
-                string lResamplerPath = Path.GetDirectoryName(TextBoxWavTool.Text) + @"\resampler.exe";
+                string lResamplerPath = Path.GetDirectoryName(TextBoxWavTool.Text) + @"\" + FILE_NAME_RESAMPLER;
 
                 if (String.IsNullOrEmpty(this.TextBoxResampler.Text) && File.Exists(lResamplerPath))
                 {
@@ -165,7 +165,7 @@ namespace DoubleFlatSettings
             // wavtool box.
             if (!String.IsNullOrEmpty(this.TextBoxResampler.Text))
             {
-                string lWavToolPath = Path.GetDirectoryName(TextBoxResampler.Text) + @"\wavtool.exe";
+                string lWavToolPath = Path.GetDirectoryName(TextBoxResampler.Text) + @"\" + FILE_NAME_WAV_TOOL;
 
                 if (String.IsNullOrEmpty(this.TextBoxWavTool.Text) && File.Exists(lWavToolPath))
                 {

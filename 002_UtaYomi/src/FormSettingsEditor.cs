@@ -170,7 +170,7 @@ namespace UtaYomi
             MakeLatestComposRunning();
             // A nonzero result restores the controls at once. On zero they stay disabled until the
             // 0x9000 message reaches this form's handle.
-            if (UtaYomiCommon.LaunchUpdater(true, true, this.Handle, true, false, LogWriter) != 0) {
+            if (UtaYomiCommon.LaunchUpdater(true, true, this.Handle, true, false, LogWriter) != StatusT.Ok) {
                 MakeAllComposNormal();
             }
         }
@@ -196,7 +196,7 @@ namespace UtaYomi
                 return;
             }
             MakeInstallComposRunning();
-            if (UtaYomiCommon.LaunchUpdater(false, true, this.Handle, false, true, LogWriter) != 0) {
+            if (UtaYomiCommon.LaunchUpdater(false, true, this.Handle, false, true, LogWriter) != StatusT.Ok) {
                 MakeAllComposNormal();
             }
         }

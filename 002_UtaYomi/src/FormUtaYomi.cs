@@ -412,11 +412,11 @@ namespace UtaYomi
 
 			//------------------------------
 
-			mLogWriter.ShowLogMessage( ( TraceEventType )1001, "起動しました：唄詠 " + "Ver 7.62" + " / GUI ====================" );
+			mLogWriter.ShowLogMessage( Common.TRACE_EVENT_TYPE_LOG_ONLY, "起動しました：唄詠 " + "Ver 7.62" + " / GUI ====================" );
 
 			Text = "唄詠";
 
-			mLogWriter.ShowLogMessage( ( TraceEventType )1001, UtaYomiCommon.AuthInfo() );
+			mLogWriter.ShowLogMessage( Common.TRACE_EVENT_TYPE_LOG_ONLY, UtaYomiCommon.AuthInfo() );
 
 			UpdateVoiceList();
 
@@ -517,13 +517,13 @@ namespace UtaYomi
 				WindowsApi.COPYDATASTRUCT_String data;
 
 				data = new WindowsApi.COPYDATASTRUCT_String();
-				data.dwData = ( IntPtr )1;
+				data.dwData = ( IntPtr )( int )HelperCommand.Close;
 				data.lpData = null;
 				data.cbData = 0;
 
-				// Sends WM_COPYDATA with dwData 1 and no payload to the helper window found by its
-				// title. If no such window exists, nothing is sent.
-				WindowsApi.SendMessage( helperWnd, 0x004A, IntPtr.Zero, ref data );
+				// Sends HelperCommand.Close with no payload to the helper window found by its title. If
+				// no such window exists, nothing is sent.
+				WindowsApi.SendMessage( helperWnd, WindowsApi.WM_COPYDATA, IntPtr.Zero, ref data );
 			}
 
 			// 現在の状態保存
@@ -532,7 +532,7 @@ namespace UtaYomi
 			mUtaYomiSettings.DesktopBounds = DesktopBounds;
 			mUtaYomiSettings.Save();
 
-			mLogWriter.ShowLogMessage( ( TraceEventType )1001, "終了しました：唄詠 " + "Ver 7.62" + " / " + COMPONENT_NAME_GUI + " --------------------" );
+			mLogWriter.ShowLogMessage( Common.TRACE_EVENT_TYPE_LOG_ONLY, "終了しました：唄詠 " + "Ver 7.62" + " / " + COMPONENT_NAME_GUI + " --------------------" );
 		}
 
 		private void ButtonDelete_Click( object sender, System.EventArgs e )
@@ -626,12 +626,12 @@ namespace UtaYomi
 				if( string.IsNullOrEmpty( mUtaYomiSettings.PrevLaunchVer ) )
 				{
 					// 新規起動
-					mLogWriter.ShowLogMessage( ( TraceEventType )1001, "新規起動：" + "Ver 7.62" );
+					mLogWriter.ShowLogMessage( Common.TRACE_EVENT_TYPE_LOG_ONLY, "新規起動：" + "Ver 7.62" );
 				}
 				else
 				{
 					// 更新起動
-					mLogWriter.ShowLogMessage( ( TraceEventType )1001, "更新起動：" + mUtaYomiSettings.PrevLaunchVer + "→" + "Ver 7.62" );
+					mLogWriter.ShowLogMessage( Common.TRACE_EVENT_TYPE_LOG_ONLY, "更新起動：" + mUtaYomiSettings.PrevLaunchVer + "→" + "Ver 7.62" );
 				}
 			}
 
@@ -639,7 +639,7 @@ namespace UtaYomi
 			bool hasLaunchPathChanged = ( string.Compare( mUtaYomiSettings.PrevLaunchPath, Application.ExecutablePath, true ) != 0 );
 			if( hasLaunchPathChanged && !string.IsNullOrEmpty( mUtaYomiSettings.PrevLaunchPath ) )
 			{
-				mLogWriter.ShowLogMessage( ( TraceEventType )1001, "パス変更起動：" + mUtaYomiSettings.PrevLaunchPath + "→" + Application.ExecutablePath );
+				mLogWriter.ShowLogMessage( Common.TRACE_EVENT_TYPE_LOG_ONLY, "パス変更起動：" + mUtaYomiSettings.PrevLaunchPath + "→" + Application.ExecutablePath );
 			}
 
 			if( isNewLaunch || hasLaunchPathChanged )

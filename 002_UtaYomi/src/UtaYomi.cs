@@ -119,7 +119,7 @@ namespace UtaYomi
 
                     // A name clash is only allowed with the entry being edited. For a new voice
                     // (ID 0), any entry with a nonzero ID rejects the name.
-                    if ((num) != this.mVoiceIDBak)
+                    if (num != this.mVoiceIDBak)
                     {
                         throw new Exception("音源名はすでに登録されています。別の名前にして下さい。");
                     }
@@ -268,7 +268,7 @@ namespace UtaYomi
         private void SetupComboBoxPlugin()
         {
             IntPtr ptr;
-            if ((int)UtaYomiCommon.GsGetPlugins(out ptr) != (int)StatusT.Ok)
+            if (UtaYomiCommon.GsGetPlugins(out ptr) != StatusT.Ok)
             {
                 throw new Exception("有効な調声プラグインが 1 つも見つかりませんでした。");
             }
@@ -351,13 +351,13 @@ namespace UtaYomi
             SapiVoiceGender vg;
             // If parsing fails, vg stays at its default value and the first entry is selected.
             Enum.TryParse(this.VoiceInfo.Infos["Gender"], true, out vg);
-            this.ComboBoxGender.SelectedIndex = ((int)vg);
+            this.ComboBoxGender.SelectedIndex = (int)vg;
 
             //----------------------------------
             //年代
             SapiVoiceAge age;
             Enum.TryParse(this.VoiceInfo.Infos["Age"], true, out age);
-            this.ComboBoxAge.SelectedIndex = ((int)age);
+            this.ComboBoxAge.SelectedIndex = (int)age;
 
             //----------------------------------
             //プラグイン
@@ -547,9 +547,9 @@ namespace UtaYomi
                 VoiceInfo.Export(ref vs);
 
                 //Plugin
-                if ((int)UtaYomiCommon.GsShowSettingsWindow(
+                if (UtaYomiCommon.GsShowSettingsWindow(
                     ((KeyValuePair<string, string>)ComboBoxPlugin.SelectedItem).Value, ref vs)
-                 == (int)StatusT.Ok)
+                 == StatusT.Ok)
                 {
                     //設定ウィンドウから Ok ⇒ Infos を反映
                     VoiceInfo.Import(ref vs);

@@ -484,7 +484,7 @@ namespace UtaYomiHelper
                 // GUI 唄詠を起動します。
                 try
                 {
-                    Process.Start(System.IO.Path.GetDirectoryName(Application.ExecutablePath) + @"\UtaYomi.exe");
+                    Process.Start(Path.GetDirectoryName(Application.ExecutablePath) + @"\UtaYomi.exe");
                 }
                 catch
                 {
