@@ -98,7 +98,7 @@ namespace DoubleFlatSettings
         /// </summary>
         /// <param name="oName">音源名。</param>
         /// <returns>画像（Aero 用、縦 64px。リソース「[音源フォルダ名]アイコン_縮小_縦64」）。</returns>
-        public static Bitmap LoadResouceBitmap(string oName)
+        public static Bitmap LoadResourceBitmap(string oName)
         {
             // ResourceManager.GetObject returns null for an unknown name, so a voice without this
             // resource gets no image.
@@ -110,7 +110,7 @@ namespace DoubleFlatSettings
         /// </summary>
         /// <param name="oName">音源名。</param>
         /// <returns>アイコン（リソース「[音源フォルダ名]アイコン_1」）。</returns>
-        public static Icon LoadResouceIcon(string oName)
+        public static Icon LoadResourceIcon(string oName)
         {
             return (Icon)Properties.Resources.ResourceManager.GetObject(oName + "アイコン_1", Properties.Resources.Culture);
         }
@@ -200,12 +200,12 @@ namespace DoubleFlatSettings
             }
 
             //	Modulation
-            int lModStr;
+            int lModulation;
             // An empty or non-numeric entry parses as 0 and passes the range check.
-            Int32.TryParse(this.TextBoxModulation.Text, out lModStr);
+            Int32.TryParse(this.TextBoxModulation.Text, out lModulation);
 
             // Both bounds are inclusive, so -200 and 200 are accepted.
-            if ((lModStr < MODULATION_MIN) || (MODULATION_MAX < lModStr))
+            if ((lModulation < MODULATION_MIN) || (MODULATION_MAX < lModulation))
             {
                 throw new Exception("モジュレーションは " + MODULATION_MIN + "～" + MODULATION_MAX + " の間で指定して下さい。");
             }
@@ -232,12 +232,12 @@ namespace DoubleFlatSettings
             this.mVoiceInfo.Infos[VOICE_ITEM_NAME_RESAMPLER_PATH]   = this.TextBoxResampler.Text;
             this.mVoiceInfo.Infos[VOICE_ITEM_NAME_RESAMPLER_FLAG]   = this.TextBoxResamplerFlag.Text;
 
-            Int32 lModStr;
+            Int32 lModulation;
             // Parsed again rather than copied, so the stored value is the normalized integer text;
             // "+05" is saved as "5".
-            Int32.TryParse(this.TextBoxModulation.Text, out lModStr);
+            Int32.TryParse(this.TextBoxModulation.Text, out lModulation);
 
-            this.mVoiceInfo.Infos[VOICE_ITEM_NAME_MODULATION] = lModStr.ToString();
+            this.mVoiceInfo.Infos[VOICE_ITEM_NAME_MODULATION] = lModulation.ToString();
             this.mVoiceInfo.Infos[VOICE_ITEM_NAME_LOW_TONE]  = UtauUtils.ToneNumberToToneName(this.ComboBoxLowToneName.SelectedIndex,  this.ComboBoxLowToneOctave.SelectedIndex);
             this.mVoiceInfo.Infos[VOICE_ITEM_NAME_HIGH_TONE] = UtauUtils.ToneNumberToToneName(this.ComboBoxHighToneName.SelectedIndex, this.ComboBoxHighToneOctave.SelectedIndex);
 
@@ -280,8 +280,8 @@ namespace DoubleFlatSettings
                                            + this.mVoiceInfo.Infos[RUNTIME_VOICE_ITEM_NAME_PLUGIN_VER] 
                                            + "  "
                                            + this.mVoiceInfo.Infos[RUNTIME_VOICE_ITEM_NAME_PLUGIN_COPYRIGHT]);
-                this.PictureBoxIcon.Image = LoadResouceBitmap(this.mVoiceInfo.Infos[RUNTIME_VOICE_ITEM_NAME_PLUGIN_NAME]);
-                this.Icon                 = LoadResouceIcon(this.mVoiceInfo.Infos[RUNTIME_VOICE_ITEM_NAME_PLUGIN_NAME]);
+                this.PictureBoxIcon.Image = LoadResourceBitmap(this.mVoiceInfo.Infos[RUNTIME_VOICE_ITEM_NAME_PLUGIN_NAME]);
+                this.Icon                 = LoadResourceIcon(this.mVoiceInfo.Infos[RUNTIME_VOICE_ITEM_NAME_PLUGIN_NAME]);
             }
             catch {
             }
@@ -305,8 +305,8 @@ namespace DoubleFlatSettings
             }
 
             // Read as UTF-8 to match SaveVoiceInfo, which overwrites this same file.
-            string  lSendString = File.ReadAllText(lVoiceInfoFilePath, Encoding.UTF8);
-            this.mVoiceInfo.Import(lSendString);
+            string  lVoiceInfoString = File.ReadAllText(lVoiceInfoFilePath, Encoding.UTF8);
+            this.mVoiceInfo.Import(lVoiceInfoString);
         }
 
         /// <summary>
@@ -327,10 +327,10 @@ namespace DoubleFlatSettings
         /// </summary>
         private void SaveVoiceInfo()
         {
-            string  lSendString;
-            this.mVoiceInfo.Export(out lSendString);
+            string  lVoiceInfoString;
+            this.mVoiceInfo.Export(out lVoiceInfoString);
             // Writes back to the path the voice info was loaded from.
-            File.WriteAllText(Environment.GetCommandLineArgs()[1], lSendString, Encoding.UTF8);
+            File.WriteAllText(Environment.GetCommandLineArgs()[1], lVoiceInfoString, Encoding.UTF8);
         }
 
         private void SetupComboBoxes()

@@ -127,7 +127,7 @@ namespace DoubleFlatSettings
         {
             try
             {
-                this.Icon = FormDoubleFlatSettings.LoadResouceIcon(this.VoiceInfo.Infos[FormDoubleFlatSettings.RUNTIME_VOICE_ITEM_NAME_PLUGIN_NAME]);
+                this.Icon = FormDoubleFlatSettings.LoadResourceIcon(this.VoiceInfo.Infos[FormDoubleFlatSettings.RUNTIME_VOICE_ITEM_NAME_PLUGIN_NAME]);
             }
             catch
             {

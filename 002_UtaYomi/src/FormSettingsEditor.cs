@@ -258,7 +258,7 @@ namespace UtaYomi
                 throw new Exception("音源が登録されていません。");
             }
 
-            List<List<SerializableKeyValuePair<string,string>>> eListList =
+            List<List<SerializableKeyValuePair<string,string>>> oVoiceInfos =
                 new List<List<SerializableKeyValuePair<string, string>>>();
             foreach (VoiceInfo oVoiceInfo in oExistVoiceInfos) {
                 List<SerializableKeyValuePair<string, string>> oNewList =
@@ -268,11 +268,11 @@ namespace UtaYomi
                 foreach (var oPair in oVoiceInfo.Infos) {
                     oNewList.Add(new SerializableKeyValuePair<string, string>(oPair.Key, oPair.Value));
                 }
-                eListList.Add(oNewList);
+                oVoiceInfos.Add(oNewList);
             }
 
             ExportInfo oExportInfo = new ExportInfo();
-            oExportInfo.VoiceInfos = eListList;
+            oExportInfo.VoiceInfos = oVoiceInfos;
 
             XmlSerializer oXmlSerializer = new XmlSerializer(oExportInfo.GetType());
             using (StreamWriter oStreamWriter =
@@ -305,11 +305,11 @@ namespace UtaYomi
             }
 
             oNumTotalVoices = oExportInfo.VoiceInfos.Count;
-            IntPtr hUTAUpdater = UtaYomiCommon.LaunchHelperIfNeeded();
+            IntPtr hHelper = UtaYomiCommon.LaunchHelperIfNeeded();
             oNumRegistVoices = 0;
-            foreach (List<SerializableKeyValuePair<string, string>> eList in oExportInfo.VoiceInfos) {
+            foreach (List<SerializableKeyValuePair<string, string>> oVoiceInfoPairs in oExportInfo.VoiceInfos) {
                 VoiceInfo oNewVoiceInfo = new VoiceInfo();
-                foreach (var oPair in eList) {
+                foreach (var oPair in oVoiceInfoPairs) {
                     oNewVoiceInfo.Infos[oPair.Key] = oPair.Value;
                 }
                 // Voices whose name already exists are skipped. Any VoiceID in the file is
@@ -317,7 +317,7 @@ namespace UtaYomi
                 if (!VoiceExists(oExistVoiceInfos, oNewVoiceInfo.Infos["VoiceName"])) {
                     AdjustNextVoiceID(oExistVoiceInfos);
                     oNewVoiceInfo.Infos["VoiceID"] = UtaYomiSettings.NextVoiceID.ToString();
-                    UtaYomiCommon.RegistVoice(hUTAUpdater, oNewVoiceInfo);
+                    UtaYomiCommon.RegistVoice(hHelper, oNewVoiceInfo);
                     LogWriter.ShowLogMessage(TraceEventType.Verbose,
                         "インポート VoiceID: " + UtaYomiSettings.NextVoiceID);
                     // Imported voices are not added to oExistVoiceInfos. NextVoiceID only grows,

@@ -89,10 +89,10 @@ namespace UtaYomi
             {
                 try
                 {
-                    string chara_txt = Path.GetDirectoryName(this.TextBoxOtoIni.Text) + "\\character.txt";
-                    SortedDictionary<string, string> d = Common.LoadKeyAndValue(chara_txt);
+                    string characterTxtPath = Path.GetDirectoryName(this.TextBoxOtoIni.Text) + "\\character.txt";
+                    SortedDictionary<string, string> characterTxt = Common.LoadKeyAndValue(characterTxtPath);
                     // A missing file or a missing "name" key both fall through to the folder name.
-                    this.TextBoxVoiceName.Text = d[KEY_NAME_NAME];
+                    this.TextBoxVoiceName.Text = characterTxt[KEY_NAME_NAME];
                 }
                 catch
                 {
@@ -112,14 +112,14 @@ namespace UtaYomi
             {
                 if (this.TextBoxVoiceName.Text == current.Value.Infos["VoiceName"])
                 {
-                    int num;
-                    // If parsing fails, num stays 0, so the entry compares like a new
+                    int voiceID;
+                    // If parsing fails, voiceID stays 0, so the entry compares like a new
                     // registration's ID.
-                    int.TryParse(current.Value.Infos["VoiceID"], out num);
+                    int.TryParse(current.Value.Infos["VoiceID"], out voiceID);
 
                     // A name clash is only allowed with the entry being edited. For a new voice
                     // (ID 0), any entry with a nonzero ID rejects the name.
-                    if (num != this.mVoiceIDBak)
+                    if (voiceID != this.mVoiceIDBak)
                     {
                         throw new Exception("音源名はすでに登録されています。別の名前にして下さい。");
                     }
@@ -227,17 +227,16 @@ namespace UtaYomi
 
             try
             {
-                string s;
-                bool b1, b2, b3;
-                UtaYomiCommon.DetectToneKind(this.TextBoxOtoIni.Text, out s, out b1, out b2, out b3);
+                string toneKind;
+                bool single, continuous, cvvc;
+                UtaYomiCommon.DetectToneKind(this.TextBoxOtoIni.Text, out toneKind, out single, out continuous, out cvvc);
                 string text;
-                // b2 is continuous, b3 is CVVC and b1 is single, as the text below labels them.
-                // Continuous gives ○, either of the others gives △, and none gives ×.
-                if (b2)
+                // Continuous gives ○, single or CVVC gives △, and none gives ×.
+                if (continuous)
                 {
                     text = "○ ";
                 }
-                else if (b1 || b3)
+                else if (single || cvvc)
                 {
                     text = "△ ";
                 }
@@ -245,9 +244,9 @@ namespace UtaYomi
                 {
                     text = "× ";
                 }
-                text = text + "指定された oto.ini は" + s + "です。（連：" + ((b2) ? "有" : "無") + "、"
-                           + "CVVC：" + ((b3) ? "有" : "無") + "、"
-                           + "単：" + ((b1) ? "有" : "無") + "）";
+                text = text + "指定された oto.ini は" + toneKind + "です。（連：" + ((continuous) ? "有" : "無") + "、"
+                           + "CVVC：" + ((cvvc) ? "有" : "無") + "、"
+                           + "単：" + ((single) ? "有" : "無") + "）";
                 this.LabelToneKind.Text = text;
             }
             catch
@@ -267,23 +266,23 @@ namespace UtaYomi
 
         private void SetupComboBoxPlugin()
         {
-            IntPtr ptr;
-            if (UtaYomiCommon.GsGetPlugins(out ptr) != StatusT.Ok)
+            IntPtr pluginsPtr;
+            if (UtaYomiCommon.GsGetPlugins(out pluginsPtr) != StatusT.Ok)
             {
                 throw new Exception("有効な調声プラグインが 1 つも見つかりませんでした。");
             }
             // The string is copied out before the buffer is freed. Because the buffer is released
             // with FreeHGlobal, GsGetPlugins has to hand it over to this side.
-            string str = Marshal.PtrToStringUni(ptr);
-            Marshal.FreeHGlobal(ptr);
+            string plugins = Marshal.PtrToStringUni(pluginsPtr);
+            Marshal.FreeHGlobal(pluginsPtr);
             // The list alternates display name and file name, so "A|a.dll|B|b.dll" gives two
             // pairs. An odd last element is dropped.
-            string[] strArray = str.Split(new char[1] { '|' });
+            string[] pluginItems = plugins.Split(new char[1] { '|' });
 
             List<KeyValuePair<string, string>> list = new List<KeyValuePair<string, string>>();
-            for (int index = 0; index < strArray.Length / 2; ++index)
+            for (int index = 0; index < pluginItems.Length / 2; ++index)
             {
-                list.Add(new KeyValuePair<string, string>(strArray[index * 2], strArray[index * 2 + 1]));
+                list.Add(new KeyValuePair<string, string>(pluginItems[index * 2], pluginItems[index * 2 + 1]));
             }
             // データソースを持つ ComboBox は並べ替えられないので、表示名の順にリストを並べ替えます。
             list.Sort((a, b) => string.Compare(a.Key, b.Key));
@@ -348,10 +347,10 @@ namespace UtaYomi
 
             //----------------------------------
             //声質
-            SapiVoiceGender vg;
-            // If parsing fails, vg stays at its default value and the first entry is selected.
-            Enum.TryParse(this.VoiceInfo.Infos["Gender"], true, out vg);
-            this.ComboBoxGender.SelectedIndex = (int)vg;
+            SapiVoiceGender gender;
+            // If parsing fails, gender stays at its default value and the first entry is selected.
+            Enum.TryParse(this.VoiceInfo.Infos["Gender"], true, out gender);
+            this.ComboBoxGender.SelectedIndex = (int)gender;
 
             //----------------------------------
             //年代
@@ -389,7 +388,7 @@ namespace UtaYomi
         /// </summary>
         private void WMCopyData(ref Message oMsg)
         {
-            StatusT s = StatusT.Ok;
+            StatusT status = StatusT.Ok;
             WindowsApi.COPYDATASTRUCT_String cds =
                (WindowsApi.COPYDATASTRUCT_String)oMsg.GetLParam(typeof(WindowsApi.COPYDATASTRUCT_String));
             try
@@ -400,12 +399,12 @@ namespace UtaYomi
             }
             catch (Exception ex)
             {
-                s = StatusT.Error;
+                status = StatusT.Error;
                 LogWriter.ShowLogMessage(TraceEventType.Error, ex.Message);
             }
             // This releases the sender with the status. Whatever base.WndProc returns afterwards
             // no longer reaches it.
-            WindowsApi.ReplyMessage((IntPtr)(int)s);
+            WindowsApi.ReplyMessage((IntPtr)(int)status);
         }
 
         public VoiceInfo VoiceInfo { get; set; }
